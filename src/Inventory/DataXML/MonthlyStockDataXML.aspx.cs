@@ -485,13 +485,13 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             sb.Append("}");
 
             Response.Clear();
-            Response.ContentType = "applicatin/json";
+            Response.ContentType = "application/json";
             Response.Write(sb);
          }
         else
         {
             Response.Clear();
-            Response.ContentType = "applicatin/json";
+            Response.ContentType = "application/json";
             Response.Write("{\"update_status\":0}");
         }
     }
