@@ -50,6 +50,7 @@ namespace InventoryClass.pRoMiSeInventory
         /// Desc: Approve the shop's open stock count document of the month (status 2, remark) and write the approved
         /// carry-forward document (type 10) of the next month, whose lines carry each material's count, or its system
         /// stock where it was not counted; rsReport = those lines. False with resultText where there is nothing to approve.
+        /// langId, isMonthly and materialFilter are not used here.
         /// </summary>
         public bool MonthlyStock(ref string resultText, ref DataTable rsReport, int langId, int shopId, int month, int year,
             bool isMonthly, string materialFilter, int productLevelId, int staffId, string remark, MySqlConnection conn)
