@@ -56,17 +56,12 @@ namespace InventoryClass.pRoMiSeInventory
             bool isMonthly, string materialFilter, int productLevelId, int staffId, string remark, MySqlConnection conn)
         {
             CDBUtil dbUtil = new CDBUtil();
-            DataTable dtDocument = dbUtil.List("SELECT DocumentID FROM Document WHERE ShopID=@shopId AND DocumentTypeID=7 " +
-                                               " AND DocumentYear=@year AND DocumentMonth=@month AND DocumentStatus=1 " +
-                                               " ORDER BY DocumentID DESC LIMIT 1", conn,
-                                               new MySqlParameter("@shopId", shopId), new MySqlParameter("@year", year),
-                                               new MySqlParameter("@month", month));
-            if (dtDocument.Rows.Count == 0)
+            int countDocumentId = InventoryStockCount.StockCountMonthly.OpenDocumentId(dbUtil, conn, shopId, year, month);
+            if (countDocumentId == 0)
             {
                 resultText = "No open stock count document of " + month + "/" + year + " for shop " + shopId;
                 return false;
             }
-            int countDocumentId = Convert.ToInt32(dtDocument.Rows[0]["DocumentID"]);
 
             dbUtil.Execute("UPDATE Document SET DocumentStatus=2, Remark=IFNULL(@remark, Remark), UpdateBy=@staffId, UpdateDate=NOW() " +
                            " WHERE DocumentID=@documentId", conn,

@@ -52,16 +52,8 @@ namespace InventoryStockCount
         /// </summary>
         public bool SaveCountData(CDBUtil dbUtil, MySqlConnection conn, int staffId, List<Material> materialList)
         {
-            DataTable dtDocument = dbUtil.List("SELECT DocumentID FROM Document WHERE ShopID=@shopId AND DocumentTypeID=7 " +
-                                               " AND DocumentYear=@year AND DocumentMonth=@month AND DocumentStatus=1 " +
-                                               " ORDER BY DocumentID DESC LIMIT 1", conn,
-                                               new MySqlParameter("@shopId", ShopId), new MySqlParameter("@year", dateTo.Year),
-                                               new MySqlParameter("@month", dateTo.Month));
-            if (dtDocument.Rows.Count > 0)
-            {
-                DocumentId = Convert.ToInt32(dtDocument.Rows[0]["DocumentID"]);
-            }
-            else
+            DocumentId = OpenDocumentId(dbUtil, conn, ShopId, dateTo.Year, dateTo.Month);
+            if (DocumentId == 0)
             {
                 MySqlCommand insertCommand = new MySqlCommand("INSERT INTO Document (ShopID, DocumentTypeID, DocumentYear, DocumentMonth, " +
                     " DocumentDate, DocumentStatus, ProductLevelID, Remark, InputBy, InsertDate) " +
@@ -89,6 +81,19 @@ namespace InventoryStockCount
             }
             return POSInventoryPOROModule.POSInventoryPOROModule.StockCount_AddDocDetail(dbUtil, conn, DocumentId, ShopId, materialIds,
                 currentAmounts, countAmounts, unitIds, true, ref RefResultText);
+        }
+
+        /// <summary>
+        /// Desc: The shop's open count document of the month; 0 where there is none
+        /// </summary>
+        public static int OpenDocumentId(CDBUtil dbUtil, MySqlConnection conn, int shopId, int year, int month)
+        {
+            DataTable dtDocument = dbUtil.List("SELECT DocumentID FROM Document WHERE ShopID=@shopId AND DocumentTypeID=7 " +
+                                               " AND DocumentYear=@year AND DocumentMonth=@month AND DocumentStatus=1 " +
+                                               " ORDER BY DocumentID DESC LIMIT 1", conn,
+                                               new MySqlParameter("@shopId", shopId), new MySqlParameter("@year", year),
+                                               new MySqlParameter("@month", month));
+            return dtDocument.Rows.Count > 0 ? Convert.ToInt32(dtDocument.Rows[0]["DocumentID"]) : 0;
         }
 
         /// <summary>
