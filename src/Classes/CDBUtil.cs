@@ -34,5 +34,16 @@ namespace POSMySQL.POSControl
             myCommand.Parameters.AddRange(parameters);
             return myCommand.ExecuteNonQuery();
         }
+
+        /// <summary>
+        /// Desc: Run an INSERT and return the id it gave the new row
+        /// </summary>
+        public int Insert(string sqlStr, MySqlConnection conn, params MySqlParameter[] parameters)
+        {
+            MySqlCommand myCommand = new MySqlCommand(sqlStr, conn);
+            myCommand.Parameters.AddRange(parameters);
+            myCommand.ExecuteNonQuery();
+            return (int)myCommand.LastInsertedId;
+        }
     }
 }

@@ -69,18 +69,12 @@ namespace InventoryClass.pRoMiSeInventory
                            new MySqlParameter("@documentId", countDocumentId));
 
             DateTime nextMonth = new DateTime(year, month, 1).AddMonths(1);
-            MySqlCommand insertCommand = new MySqlCommand("INSERT INTO Document (ShopID, DocumentTypeID, DocumentYear, DocumentMonth, DocumentDate, " +
+            int transferDocumentId = dbUtil.Insert("INSERT INTO Document (ShopID, DocumentTypeID, DocumentYear, DocumentMonth, DocumentDate, " +
                 " DocumentStatus, DocumentIDRef, DocIDRefShopID, ProductLevelID, InputBy, ApproveBy, InsertDate, UpdateDate) " +
-                " VALUES (@shopId, 10, @year, @month, @documentDate, 2, @documentIdRef, @shopId, @productLevelId, @staffId, @staffId, NOW(), NOW())", conn);
-            insertCommand.Parameters.AddWithValue("@shopId", shopId);
-            insertCommand.Parameters.AddWithValue("@year", nextMonth.Year);
-            insertCommand.Parameters.AddWithValue("@month", nextMonth.Month);
-            insertCommand.Parameters.AddWithValue("@documentDate", nextMonth);
-            insertCommand.Parameters.AddWithValue("@documentIdRef", countDocumentId);
-            insertCommand.Parameters.AddWithValue("@productLevelId", productLevelId);
-            insertCommand.Parameters.AddWithValue("@staffId", staffId);
-            insertCommand.ExecuteNonQuery();
-            long transferDocumentId = insertCommand.LastInsertedId;
+                " VALUES (@shopId, 10, @year, @month, @documentDate, 2, @documentIdRef, @shopId, @productLevelId, @staffId, @staffId, NOW(), NOW())", conn,
+                new MySqlParameter("@shopId", shopId), new MySqlParameter("@year", nextMonth.Year), new MySqlParameter("@month", nextMonth.Month),
+                new MySqlParameter("@documentDate", nextMonth), new MySqlParameter("@documentIdRef", countDocumentId),
+                new MySqlParameter("@productLevelId", productLevelId), new MySqlParameter("@staffId", staffId));
 
             dbUtil.Execute("INSERT INTO DocDetail (DocumentID, ShopID, MaterialID, UnitID, ProductAmount) " +
                            " SELECT @transferDocumentId, ShopID, MaterialID, UnitID, IF(ProductAmount >= 0, ProductAmount, ProductDiscountAmount) " +

@@ -55,17 +55,11 @@ namespace InventoryStockCount
             DocumentId = OpenDocumentId(dbUtil, conn, ShopId, dateTo.Year, dateTo.Month);
             if (DocumentId == 0)
             {
-                MySqlCommand insertCommand = new MySqlCommand("INSERT INTO Document (ShopID, DocumentTypeID, DocumentYear, DocumentMonth, " +
+                DocumentId = dbUtil.Insert("INSERT INTO Document (ShopID, DocumentTypeID, DocumentYear, DocumentMonth, " +
                     " DocumentDate, DocumentStatus, ProductLevelID, Remark, InputBy, InsertDate) " +
-                    " VALUES (@shopId, 7, @year, @month, @dateTo, 1, @shopId, @remark, @staffId, NOW())", conn);
-                insertCommand.Parameters.AddWithValue("@shopId", ShopId);
-                insertCommand.Parameters.AddWithValue("@year", dateTo.Year);
-                insertCommand.Parameters.AddWithValue("@month", dateTo.Month);
-                insertCommand.Parameters.AddWithValue("@dateTo", dateTo.Date);
-                insertCommand.Parameters.AddWithValue("@remark", Remark);
-                insertCommand.Parameters.AddWithValue("@staffId", staffId);
-                insertCommand.ExecuteNonQuery();
-                DocumentId = (int)insertCommand.LastInsertedId;
+                    " VALUES (@shopId, 7, @year, @month, @dateTo, 1, @shopId, @remark, @staffId, NOW())", conn,
+                    new MySqlParameter("@shopId", ShopId), new MySqlParameter("@year", dateTo.Year), new MySqlParameter("@month", dateTo.Month),
+                    new MySqlParameter("@dateTo", dateTo.Date), new MySqlParameter("@remark", Remark), new MySqlParameter("@staffId", staffId));
             }
 
             int[] materialIds = new int[materialList.Count];
