@@ -214,11 +214,11 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         stockMonthly.ShopId = invId;
         DateTime lastCountDate = DateTime.Now;
         DateTime lastTransferDate = DateTime.Now;
-        stockMonthly.GetLastCountDate(dbUtil, conn, invId, ref lastCountDate);
+        bool checkLastCount = stockMonthly.GetLastCountDate(dbUtil, conn, invId, ref lastCountDate);
         bool checkTransferDocument = stockMonthly.CheckTransferDocument(dbUtil, conn, invId, ref lastTransferDate);
 
         StringBuilder sb = new StringBuilder();
-        if (checkTransferDocument == true)
+        if (checkLastCount == true)
         {
             if (checkTransferDocument == true)
             {
@@ -363,7 +363,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
 
             Response.Clear();
             Response.ContentType = "application/json";
-            Response.Write("{\"approve\":\"0\", \"mesg\":\"ไม่สามารถ อนุมัติการนับสต๊อก ได้" + ex.ToString() +"\"}");
+            Response.Write("{\"approve\":\"0\", \"mesg\":\"ไม่สามารถ อนุมัติการนับสต๊อก ได้" + HttpUtility.JavaScriptStringEncode(ex.ToString()) +"\"}");
         }
     }
 
@@ -864,7 +864,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 xmlResult.Append("\"mid\":\"" + dtStockCountData.Rows[i]["MaterialID"].ToString() + "\",");
                 xmlResult.Append("\"munitlargeid\":\"" + dtStockCountData.Rows[i]["UnitLargeID"].ToString() + "\",");
                 xmlResult.Append("\"countunitid\":\"" + dtStockCountData.Rows[i]["UnitSmallID"].ToString() + "\",");
-                xmlResult.Append("\"documentStatus\":0,\"documentId\":0,");
+                xmlResult.Append("\"documentStatus\":0,\"documentId\":0");
 
                 xmlResult.Append("}");
 
@@ -948,7 +948,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         {
             remark = "";
         }
-        xmlResult.Append("\"remark\":\"" + remark.Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Trim() + "\", \"found\":true," +
+        xmlResult.Append("\"remark\":\"" + remark.Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Replace("\\", string.Empty).Trim() + "\", \"found\":true," +
                          "\"documentStatus\":" + documentStatus + ",\"documentId\":" + documentId);
 
 
@@ -1136,7 +1136,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 xmlResult.Append("\"inv\":\"" + stockCountHistoryList[i].ShopId.ToString() + "\",");
                 xmlResult.Append("\"documentStatus\":\"" + countStatus + "\",");
                 xmlResult.Append("\"stock_date_hide\":\"" + stockCountHistoryList[i].DocumentDate.ToShortDateString() + "\",");
-                xmlResult.Append("\"remark\":\"" + stockCountHistoryList[i].Remark.Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Trim() + "\"");
+                xmlResult.Append("\"remark\":\"" + stockCountHistoryList[i].Remark.Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Replace("\\", string.Empty).Trim() + "\"");
                 xmlResult.Append("}");
 
                 if (i < stockCountHistoryList.Count - 1)
