@@ -129,11 +129,11 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
 
         int[] materialIds;
         decimal[] currentStockInDocument;
-        decimal[] diffAmount;
+        decimal[] countAmounts;
         int[] unitIds;
 
-        bool use5060918 = false;
-        if (use5060918)
+        bool recalculateFromMaterialMonthlyList = false;
+        if (recalculateFromMaterialMonthlyList)
         {
             Material recalMat = new Material();
             recalMat.DocumentTypeID = 7;
@@ -146,7 +146,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
 
             materialIds = new int[dtStockCountData.Rows.Count];
             currentStockInDocument = new decimal[dtStockCountData.Rows.Count];
-            diffAmount = new decimal[dtStockCountData.Rows.Count];
+            countAmounts = new decimal[dtStockCountData.Rows.Count];
             unitIds = new int[dtStockCountData.Rows.Count];
 
             for (int i = 0; i < dtStockCountData.Rows.Count; i++)
@@ -159,7 +159,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                         {
                             materialIds[i] = existingMaterialMonthlyList[j].MaterialId;
                             currentStockInDocument[i] = StockCardModule.ConvertMaterialAmountInStockCountToStockCountUnit(dtStockCountData, i, "Summary");
-                            diffAmount[i] = existingMaterialMonthlyList[j].MaterialAmount >= 0 ? existingMaterialMonthlyList[j].MaterialAmount : -1;
+                            countAmounts[i] = existingMaterialMonthlyList[j].MaterialAmount >= 0 ? existingMaterialMonthlyList[j].MaterialAmount : -1;
                             unitIds[i] = existingMaterialMonthlyList[j].MaterialUnitLargeId;
                         }
                     }
@@ -174,7 +174,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         {
             materialIds = new int[0];
             currentStockInDocument = new decimal[0];
-            diffAmount = new decimal[0];
+            countAmounts = new decimal[0];
             unitIds = new int[0];
 
             DataTable dtRecalculate = StockCardModule.CompareCurrentStockInDBAndStockCountForMonthlyStockDocument(this.dbUtil, this.conn, documentId, invId, invId, dateFrom, dateTo, "1");
@@ -184,12 +184,12 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 {
                     Array.Resize(ref materialIds, materialIds.Length + 1);
                     Array.Resize(ref currentStockInDocument, currentStockInDocument.Length + 1);
-                    Array.Resize(ref diffAmount, diffAmount.Length + 1);
+                    Array.Resize(ref countAmounts, countAmounts.Length + 1);
                     Array.Resize(ref unitIds, unitIds.Length + 1);
 
                     materialIds[materialIds.Length - 1] = int.Parse(dtRecalculate.Rows[i]["MaterialID"].ToString());
                     currentStockInDocument[currentStockInDocument.Length - 1] = decimal.Parse(dtRecalculate.Rows[i]["CurrentStockInDocument"].ToString());
-                    diffAmount[diffAmount.Length - 1] = decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) >= new decimal(0) ? decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) : decimal.Parse("-1");
+                    countAmounts[countAmounts.Length - 1] = decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) >= new decimal(0) ? decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) : decimal.Parse("-1");
                     unitIds[unitIds.Length - 1] = int.Parse(dtRecalculate.Rows[i]["UnitID"].ToString());
                 }
             }
@@ -199,7 +199,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         {
             string resultText = "";
             if (!POSInventoryPOROModule.POSInventoryPOROModule.StockCount_AddDocDetail(this.dbUtil, this.conn, 
-                documentId, invId, materialIds, currentStockInDocument, diffAmount, unitIds, true, ref resultText))
+                documentId, invId, materialIds, currentStockInDocument, countAmounts, unitIds, true, ref resultText))
             {
                 LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath(("../../LogFiles/")), "MonthlyStockDataXML.aspx", "Recalculate Stockcount", resultText);
             }
@@ -390,10 +390,10 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             }
             else
             {
-                DateTime dateFrom = new DateTime(curYear, curMonth, System.DateTime.DaysInMonth(curYear, curMonth));
+                DateTime dateTo = new DateTime(curYear, curMonth, System.DateTime.DaysInMonth(curYear, curMonth));
                 StringBuilder sb = new StringBuilder("{");
 
-                if (System.DateTime.Today > dateFrom)
+                if (System.DateTime.Today > dateTo)
                 {
                     RecalculateStockCount(invId, documentId, staffId);
 
@@ -844,7 +844,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 decimal result = 0;
                 string tempDisplay = "";
 
-                decimal countAmount = System.Convert.ToDecimal(dtStockCountData.Rows[i]["Summary"]);
+                decimal unitSmallAmount = System.Convert.ToDecimal(dtStockCountData.Rows[i]["Summary"]);
                 result = StockCardModule.ConvertMaterialAmountInStockCountToStockCountUnit(dtStockCountData, i, "Summary");
                 tempDisplay = result.ToString(formatClass.MaterialQtyFormat, culture);
 
@@ -853,7 +853,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 xmlResult.Append("\"mcode\": \"" + dtStockCountData.Rows[i]["MaterialCode"].ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
                 xmlResult.Append("\"mname\":\"" + dtStockCountData.Rows[i]["MaterialName"].ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
                 xmlResult.Append("\"summary\":\"" + result.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
-                xmlResult.Append("\"unitSmallAmount\":\"" + countAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
+                xmlResult.Append("\"unitSmallAmount\":\"" + unitSmallAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
                 xmlResult.Append("\"mcountremain\":\"" + tempDisplay + "\",");
                 xmlResult.Append("\"mcountamount\":\"" + tempDisplay + "\",");
                 xmlResult.Append("\"mdiffdisplay\":\"\",");
