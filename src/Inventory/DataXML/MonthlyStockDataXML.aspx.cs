@@ -59,7 +59,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             }
             catch (Exception dbException)
             {
-                LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath(("../../LogFiles")) + System.IO.Path.DirectorySeparatorChar, "StockCountMonthly", "PageLoad", dbException.ToString());
+                LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles") + System.IO.Path.DirectorySeparatorChar, "StockCountMonthly", "PageLoad", dbException.ToString());
             }
 
             switch (action)
@@ -166,7 +166,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 }
                 catch (Exception recalException)
                 {
-                    LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath(("../../LogFiles/")), "MonthlyStockDataXML.aspx", "Recalculate Stockcount", recalException.Message);
+                    LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles/"), "MonthlyStockDataXML.aspx", "Recalculate Stockcount", recalException.Message);
                 }
             }
         }
@@ -189,7 +189,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
 
                     materialIds[materialIds.Length - 1] = int.Parse(dtRecalculate.Rows[i]["MaterialID"].ToString());
                     currentStockInDocument[currentStockInDocument.Length - 1] = decimal.Parse(dtRecalculate.Rows[i]["CurrentStockInDocument"].ToString());
-                    countAmounts[countAmounts.Length - 1] = decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) >= new decimal(0) ? decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) : decimal.Parse("-1");
+                    countAmounts[countAmounts.Length - 1] = decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) >= 0 ? decimal.Parse(dtRecalculate.Rows[i]["ProductAmount"].ToString()) : -1;
                     unitIds[unitIds.Length - 1] = int.Parse(dtRecalculate.Rows[i]["UnitID"].ToString());
                 }
             }
@@ -201,7 +201,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             if (!POSInventoryPOROModule.POSInventoryPOROModule.StockCount_AddDocDetail(this.dbUtil, this.conn, 
                 documentId, invId, materialIds, currentStockInDocument, countAmounts, unitIds, true, ref resultText))
             {
-                LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath(("../../LogFiles/")), "MonthlyStockDataXML.aspx", "Recalculate Stockcount", resultText);
+                LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles/"), "MonthlyStockDataXML.aspx", "Recalculate Stockcount", resultText);
             }
         }
     }
@@ -359,7 +359,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         {
             errorText = errorAt + " : " + ex.ToString();
             POSUtilSQL.InsertErrorDetail(dbUtil, conn, errorText);
-            LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath(("../../LogFiles")) + System.IO.Path.DirectorySeparatorChar, "AutoTransferStock", "AutoTransferStock", errorText);
+            LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles") + System.IO.Path.DirectorySeparatorChar, "AutoTransferStock", "AutoTransferStock", errorText);
 
             Response.Clear();
             Response.ContentType = "application/json";
@@ -453,9 +453,9 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         string resultText = "";
         try
         {
-            if (countAmount < new decimal(0))
+            if (countAmount < 0)
             {
-                countAmount = new decimal (0);
+                countAmount = 0;
             }
         }
         catch
@@ -467,13 +467,13 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         {
             string diffAmountStr = (0).ToString(formatClass.MaterialQtyFormat, culture);
 
-            decimal diffAmount = System.Convert.ToDecimal(countAmount) - System.Convert.ToDecimal(summaryAmount);
+            decimal diffAmount = countAmount - summaryAmount;
 
-            if (diffAmount < new decimal(0))
+            if (diffAmount < 0)
             {
                 diffAmountStr = "<span>" + diffAmount.ToString(formatClass.MaterialQtyFormat, culture) + "</span>";
             }
-            else if (diffAmount > new decimal(0))
+            else if (diffAmount > 0)
             {
                 diffAmountStr = "+" + diffAmount.ToString(formatClass.MaterialQtyFormat, culture);
             }
@@ -546,12 +546,12 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         InventoryStockCount.StockCountMonthly stockCountMonthly = new InventoryStockCount.StockCountMonthly(invId, dateTo);
         stockCountMonthly.Remark = remark;
 
-        bool result = stockCountMonthly.SaveCountData(dbUtil, conn, System.Convert.ToInt32(staffId), materialList);
+        bool result = stockCountMonthly.SaveCountData(dbUtil, conn, staffId, materialList);
         DOCUMENTID = stockCountMonthly.DocumentId;
 
         if (result == false)
         {
-            LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath(("../../LogFiles/")), "MonthlyStockDataXML.aspx", "SaveCountData", stockCountMonthly.RefResultText);
+            LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles/"), "MonthlyStockDataXML.aspx", "SaveCountData", stockCountMonthly.RefResultText);
             Response.Clear();
             Response.ContentType = "application/json";
             Response.Write("{\"save\":\"0\", \"mesg\":\"Error! ไม่สามารถทำการบันทึกข้อมูลได้\", \"logPath\":\"../../LogFiles/MonthlyStockDataXML.txt\"}");
@@ -801,7 +801,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         else
         {
             POSUtilSQL.InsertErrorDetail(dbUtil, conn, "Error : "+resultText);
-            LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath(("../../LogFiles")) + System.IO.Path.DirectorySeparatorChar, "MonthlyStock", "MonthlyStock", resultText);
+            LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles") + System.IO.Path.DirectorySeparatorChar, "MonthlyStock", "MonthlyStock", resultText);
 
             Application.UnLock();
             return false;
