@@ -138,8 +138,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             Material recalMat = new Material();
             recalMat.DocumentTypeID = 7;
             recalMat.DocumentTypeIdStr = "22,23";
-            List<Material> existingMaterialMonthlyList = new List<Material>();
-            existingMaterialMonthlyList = recalMat.MaterialMonthlyList(dbUtil, conn, invId, documentId);
+            List<Material> existingMaterialMonthlyList = recalMat.MaterialMonthlyList(dbUtil, conn, invId, documentId);
 
             GetMonthlyStockCountColumn();
             GetMonthlyStockData(dateFrom, dateTo, documentId);
@@ -622,8 +621,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                             RecalculateStockCount(invId, stockCountMonthly.DocumentId, staffId);
                         }
                         
-                        List<Material> existingMaterialMonthlyList = new List<Material>();
-                        existingMaterialMonthlyList = material.MaterialMonthlyList(dbUtil, conn, invId, stockCountMonthly.DocumentId);
+                        List<Material> existingMaterialMonthlyList = material.MaterialMonthlyList(dbUtil, conn, invId, stockCountMonthly.DocumentId);
                         GenerateXMLData(existingMaterialMonthlyList, material.Remark, stockCountMonthly.DocumentId, stockCountMonthly.DocumentStatus);
                     }
                     else
@@ -637,8 +635,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                             SaveStockCountMaterial();
                             stockCountMonthly.DocumentId = DOCUMENTID;
 
-                            List<Material> existingMaterialMonthlyList = new List<Material>();
-                            existingMaterialMonthlyList = material.MaterialMonthlyList(dbUtil, conn, invId, stockCountMonthly.DocumentId);
+                            List<Material> existingMaterialMonthlyList = material.MaterialMonthlyList(dbUtil, conn, invId, stockCountMonthly.DocumentId);
 
                             stockCountMonthly.DocumentStatus = 1;
                             GenerateXMLData(existingMaterialMonthlyList, material.Remark, stockCountMonthly.DocumentId, stockCountMonthly.DocumentStatus);
@@ -1162,8 +1159,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         string pLangPath = Request.PhysicalApplicationPath;
         pLangPath = pLangPath + "\\Resources\\" + langName;
 
-        List<Language_Data> pLangData = new List<Language_Data>();
-        pLangData = pRoMiSeLanguage.pRoMiSeLanguage.ListLangInfo(20003, 3, -1, langId, pLangPath);
+        List<Language_Data> pLangData = pRoMiSeLanguage.pRoMiSeLanguage.ListLangInfo(20003, 3, -1, langId, pLangPath);
 
         // ขึ้น ข้อความแจ้งเตือนว่า คุณไม่สามารถนับสต๊อกรายเดือนได้ เนื้องจาก-> ใบเพิ่มสต๊อก ใบตัดสต๊อก ยังไม่ได้อนุมัติ
         result = GetLangText(pLangData, 27, "คุณไม่สามารถนับสต๊อกรายเดือนได้") + " " +
