@@ -302,7 +302,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
 
         try
         {
-            // 0001. Check Transfer Document
+            // Check Transfer Document
             errorAt = "CheckTransferDocument";
 
             if (this.CheckTransferDocument(invId, curYear, curMonth) == false)
@@ -311,17 +311,17 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 DateTime dateTo = new DateTime(curYear, curMonth, DateTime.DaysInMonth(curYear, curMonth));
                 StringBuilder sb = new StringBuilder("{");
 
-                // 0001. Get Monthly Stock Count Column
+                // Get Monthly Stock Count Column
                 errorAt = "GetMonthlyStockColumn";
                 this.GetMonthlyStockCountColumn();
 
-                // 0002. Get Monthly Stock Count Data
+                // Get Monthly Stock Count Data
                 errorAt = "GetMonthlyStockData";
                 this.GetMonthlyStockData(dateFrom, dateTo, 0);
 
                 if (dtStockCountData.Rows.Count > 0)
                 {
-                   // 0003. Save Stock Count Material
+                   // Save Stock Count Material
                    DocDetail docDetail = new DocDetail();
                    docDetail.clearDocDetail(conn, documentId, invId);
                    errorAt = "SaveStockCountMaterial";
@@ -606,14 +606,14 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             material.DocumentTypeIdStr = "22,23";
             
             bool approveResult = stockCountMonthly.CheckMonthlyDocIsApprove(dbUtil, conn);
-            // 0001. Check end day of month
+            // Check end day of month
             if (System.DateTime.Today >= dateTo)
             {
                 
-                // 0002. Check if transfered
+                // Check if transfered
                 if (approveResult == false)
                 {
-                    // 0003. Check if empty document id
+                    // Check if empty document id
                     if (stockCountMonthly.DocumentId != 0)
                     {
                         if (approveResult == false)
@@ -626,7 +626,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                     }
                     else
                     {
-                            // 0004. Check if empty stock
+                            // Check if empty stock
                         GetMonthlyStockCountColumn();
                         GetMonthlyStockData(dateFrom, dateTo, 0);
 
@@ -787,7 +787,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             StockCountMonthly stockMonthly = new StockCountMonthly(invId);
             stockMonthly.UpdateApproveByStockDocument(conn, curYear, curMonth, staffId);
 
-            // 0013. Cancel Stock Count Document
+            // Cancel Stock Count Document
             if (isAutoCreate)
             {
                 POSInventoryPOROModule.POSInventoryPOROModule.StockCount_CancelStockCountDocumentBeforeThisMonth(dbUtil, conn, dateTo.Month, dateTo.Year, invId, ref resultText);
